@@ -1,0 +1,11 @@
+using System;
+
+namespace allano
+{
+    public class JsBindingEventArgs : EventArgs
+    {
+        public string[] Args { get; set; }
+        public JsBindingEventArgs(params string[] _args) => Args = _args;
+
+    }
+}
