@@ -2,6 +2,8 @@ using System;
 
 namespace allano
 {
+    public delegate void JsBindingDelegate(JsBindingEventArgs e);
+
     public class JsBindingEventArgs : EventArgs
     {
         public string[] Args { get; set; }

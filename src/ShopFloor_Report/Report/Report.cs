@@ -28,6 +28,8 @@ namespace allano
 
         public event JsBindingDelegate eventDelegate;
 
+        delegate void SetTextCallback(Control c, string text);
+
         public void _report(string name, string pos, string title, string remark)
         {
             if(eventDelegate != null)
