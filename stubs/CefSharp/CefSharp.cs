@@ -78,6 +78,7 @@ namespace CefSharp.WinForms
 
         public ChromiumWebBrowser(string address)
         {
+            UseMnemonic = false;
             Load(address);
         }
 
