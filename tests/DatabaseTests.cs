@@ -74,6 +74,10 @@ namespace allano
                 "script: bindDebtor([{\"procedure\":\"rpt19_get_debtor\"}]);\r\nbindAccount([{\"procedure\":\"rpt19_get_account\"}]);\r\n" +
                 "bindProject([{\"procedure\":\"rpt19_get_project1\"}], 2);",
                 Page(b => b.getBoundleData("p_grn_reg", 1, "debtor, account,project2")));
+            Assert.Equal(
+                "script: bindPr([{\"procedure\":\"rpt19_get_pr\"}]);\r\nbindPo([{\"procedure\":\"rpt19_get_po\"}]);\r\n" +
+                "bindPreturn([{\"procedure\":\"rpt19_get_preturn\"}]);",
+                Page(b => b.getBoundleData("p_pr_reg", 1, "pr,po,preturn")));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace allano
                 report.Type("jsBinding._report(\"p_grn_reg\", \"1\", \"GRN\", \"Register\")");
                 Assert.Equal("load: " + Pages + "p_grn_reg.html?m_name=p_grn_reg&m_pos=1", report.WaitFor("load: "));
                 report.Type("jsBinding._report(\"p_inv_reg\", \"2\", \"PINV\", \"Register\")");
-                Assert.Equal("load: " + Pages + "p_inv_reg.html?m_name=p_inv_reg&m_pos=2&m_header=PINV Register", report.WaitFor("load: "));
+                Assert.Equal("load: " + Pages + "p_inv_reg.html?m_name=p_inv_reg&m_pos=2&m_header=PINV%20Register", report.WaitFor("load: "));
             }
         }
 

@@ -142,6 +142,7 @@ namespace allano
                     catch (Exception ex)
                     {
                         System.Windows.Forms.MessageBox.Show(ex.Message);
+                        return;
                     }
                 }
             }
@@ -158,6 +159,9 @@ namespace allano
                         break;
                     case "arreceipt":
                         script += "bindArReceipt(" + data + ");\r\n";
+                        break;
+                    case "pr":
+                        script += "bindPr(" + data + ");\r\n";
                         break;
                     case "grn":
                         script += "bindGrn(" + data + ");\r\n";
@@ -183,8 +187,14 @@ namespace allano
                     case "cs":
                         script += "bindCS(" + data + ");\r\n";
                         break;
+                    case "po":
+                        script += "bindPo(" + data + ");\r\n";
+                        break;
                     case "pinv":
                         script += "bindPinv(" + data + ");\r\n";
+                        break;
+                    case "preturn":
+                        script += "bindPreturn(" + data + ");\r\n";
                         break;
                     case "debtor":
                         script += "bindDebtor(" + data + ");\r\n";
@@ -281,6 +291,7 @@ namespace allano
                     catch (Exception ex)
                     {
                         System.Windows.Forms.MessageBox.Show(ex.Message);
+                        return;
                     }
                 }
             }
@@ -327,6 +338,7 @@ namespace allano
                     catch (Exception ex)
                     {
                         System.Windows.Forms.MessageBox.Show(ex.Message);
+                        return;
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace allano
             }
             else
             {
-                string m_header = title + " " + remark;
+                string m_header = Uri.EscapeDataString(title + " " + remark);
 
                 // Load single html file
                 string uri = Application.StartupPath + @"\" + @"html-resources\html\" + name + ".html" + @"?m_name=" + name + @"&m_pos=" + pos + @"&m_header=" + m_header;
@@ -53,7 +53,7 @@ namespace allano
             if (c.InvokeRequired)
             {
                 SetTextCallback set = new SetTextCallback(SetText);
-                c.Invoke(set, new object[] { text });
+                c.Invoke(set, new object[] { c, text });
             }
             else
             {
@@ -152,6 +152,7 @@ namespace allano
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
+                        return;
                     }
 
                     var json = JsonConvert.SerializeObject(ds.Tables[0], Formatting.None);
@@ -212,6 +213,7 @@ namespace allano
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
+                        return;
                     }
 
                     var json = JsonConvert.SerializeObject(ds.Tables[0], Formatting.None);
@@ -290,6 +292,7 @@ namespace allano
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
+                        return;
                     }
 
                     var json = JsonConvert.SerializeObject(ds.Tables[0], Formatting.None);
@@ -349,6 +352,7 @@ namespace allano
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
+                        return;
                     }
 
                     var json = JsonConvert.SerializeObject(ds.Tables[0], Formatting.None);
@@ -405,6 +409,7 @@ namespace allano
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
+                        return;
                     }
 
                     var json = JsonConvert.SerializeObject(ds.Tables[0], Formatting.None);
@@ -462,6 +467,7 @@ namespace allano
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
+                        return;
                     }
 
                     var json = JsonConvert.SerializeObject(ds.Tables[0], Formatting.None);
@@ -533,6 +539,7 @@ namespace allano
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
+                        return;
                     }
 
                     var json = JsonConvert.SerializeObject(ds.Tables[0], Formatting.None);

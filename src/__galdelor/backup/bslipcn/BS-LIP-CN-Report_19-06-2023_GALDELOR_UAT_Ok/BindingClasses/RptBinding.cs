@@ -48,6 +48,7 @@ namespace allano
                     catch (Exception er)
                     {
                         MessageBox.Show(er.Message);
+                        return;
                     }
 
                     string tojson = Newtonsoft.Json.JsonConvert.SerializeObject(ds.Tables[0]);
@@ -207,6 +208,7 @@ namespace allano
                     catch (Exception er)
                     {
                         MessageBox.Show(er.Message);
+                        return;
                     }
 
                     string tojson = Newtonsoft.Json.JsonConvert.SerializeObject(ds.Tables[0]);
@@ -246,6 +248,7 @@ namespace allano
                     catch (Exception er)
                     {
                         MessageBox.Show(er.Message);
+                        return;
                     }
                 }
             }
@@ -284,6 +287,7 @@ namespace allano
                     catch (Exception er)
                     {
                         MessageBox.Show(er.Message);
+                        return;
                     }
                 }
             }
@@ -399,6 +403,7 @@ namespace allano
                     catch (Exception er)
                     {
                         MessageBox.Show(er.Message);
+                        return;
                     }
                 }
             }
