@@ -216,7 +216,7 @@ namespace allano
                         cmd.CommandType = CommandType.StoredProcedure;
 
                         //---------table value parameter------
-                        DataTable tblGRNDocument = SplitToDataTable(pinv);
+                        DataTable tblPInvDocument = SplitToDataTable(pinv);
                         DataTable tblCreditor = SplitToDataTable(creditor);
                         DataTable tblPurchaser = SplitToDataTable(purchaser);
                         DataTable tblCreatedBy = SplitToDataTable(createdBy);
@@ -241,7 +241,7 @@ namespace allano
                             new SqlParameter() { ParameterName = "@_dateFrom", SqlDbType = SqlDbType.Int, Value = dateFrom },
                             new SqlParameter() { ParameterName = "@_dateTo", SqlDbType = SqlDbType.Int, Value = dateTo},
                             //table value parameter
-                            new SqlParameter() { ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblGRNDocument},
+                            new SqlParameter() { ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblPInvDocument},
                             new SqlParameter() { ParameterName = "@_tblCreditor", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblCreditor},
                             new SqlParameter() { ParameterName = "@_tblPurchaser", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblPurchaser},
                             new SqlParameter() { ParameterName = "@_tblCreatedBy", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblCreatedBy},
@@ -402,7 +402,7 @@ namespace allano
                         cmd.CommandType = CommandType.StoredProcedure;
 
                         //---------table value parameter------
-                        DataTable tblGRNDocument = SplitToDataTable(po);
+                        DataTable tblPODocument = SplitToDataTable(po);
                         DataTable tblCreditor = SplitToDataTable(creditor);
                         DataTable tblPurchaser = SplitToDataTable(purchaser);
                         DataTable tblCreatedBy = SplitToDataTable(createdBy);
@@ -427,7 +427,7 @@ namespace allano
                             new SqlParameter() { ParameterName = "@_dateFrom", SqlDbType = SqlDbType.Int, Value = dateFrom },
                             new SqlParameter() { ParameterName = "@_dateTo", SqlDbType = SqlDbType.Int, Value = dateTo},
                             //table value parameter
-                            new SqlParameter() { ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblGRNDocument},
+                            new SqlParameter() { ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblPODocument},
                             new SqlParameter() { ParameterName = "@_tblCreditor", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblCreditor},
                             new SqlParameter() { ParameterName = "@_tblPurchaser", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblPurchaser},
                             new SqlParameter() { ParameterName = "@_tblCreatedBy", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = tblCreatedBy},

@@ -25,22 +25,22 @@ namespace allano
                         mCommand.CommandText = "[dbo].[rpt19_p_preturn_reg]";
                         mCommand.CommandType = CommandType.StoredProcedure;
 
-                        DataTable pr = SplitToDataTable(preturn);
+                        DataTable doc = SplitToDataTable(preturn);
                         DataTable cre = SplitToDataTable(creditor);
                         DataTable pur = SplitToDataTable(purchaser);
                         DataTable cb = SplitToDataTable(createdBy);
-                        DataTable uid = SplitToDataTable(project);
+                        DataTable proj = SplitToDataTable(project);
 
                         List<SqlParameter> spList = new List<SqlParameter>()
                         {
                             new SqlParameter(){ParameterName = "@_dateFrom", SqlDbType = SqlDbType.Int, Value = dateFrom},
                             new SqlParameter(){ParameterName = "@_dateTo", SqlDbType = SqlDbType.Int, Value = dateTo},
-                            new SqlParameter(){ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = pr},
+                            new SqlParameter(){ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = doc},
                             new SqlParameter(){ParameterName = "@_tblCreditor", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = cre},
                             new SqlParameter(){ParameterName = "@_tblPurchaser", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = pur},
                             new SqlParameter(){ParameterName = "@_tblCreatedBy", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = cb},
                             new SqlParameter(){ParameterName = "@_allProject", SqlDbType = SqlDbType.Int, Value = allProject},
-                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = uid},
+                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = proj},
                             new SqlParameter(){ParameterName = "@_groupBy", SqlDbType = SqlDbType.Int, Value = groupBy},
                             new SqlParameter(){ParameterName = "@_orderBy", SqlDbType = SqlDbType.Int, Value = orderBy},
                             new SqlParameter(){ParameterName = "@_cancelled", SqlDbType = SqlDbType.Int, Value = cancelled},
@@ -96,11 +96,11 @@ namespace allano
                         mCommand.CommandText = "[dbo].[rpt19_p_preturn_reg_detail]";
                         mCommand.CommandType = CommandType.StoredProcedure;
 
-                        DataTable pr = SplitToDataTable(preturn);
+                        DataTable doc = SplitToDataTable(preturn);
                         DataTable cre = SplitToDataTable(creditor);
                         DataTable pur = SplitToDataTable(purchaser);
                         DataTable cb = SplitToDataTable(createdBy);
-                        DataTable uid = SplitToDataTable(project);
+                        DataTable proj = SplitToDataTable(project);
                         DataTable sloc = SplitToDataTable(stockLocation);
                         DataTable sto = SplitToDataTable(stock);
                         DataTable scat = SplitToDataTable(stockCategory);
@@ -111,12 +111,12 @@ namespace allano
                         {
                             new SqlParameter(){ParameterName = "@_dateFrom", SqlDbType = SqlDbType.Int, Value = dateFrom},
                             new SqlParameter(){ParameterName = "@_dateTo", SqlDbType = SqlDbType.Int, Value = dateTo},
-                            new SqlParameter(){ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = pr},
+                            new SqlParameter(){ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = doc},
                             new SqlParameter(){ParameterName = "@_tblCreditor", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = cre},
                             new SqlParameter(){ParameterName = "@_tblPurchaser", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = pur},
                             new SqlParameter(){ParameterName = "@_tblCreatedBy", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = cb},
                             new SqlParameter(){ParameterName = "@_allProject", SqlDbType = SqlDbType.Int, Value = allProject},
-                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = uid},
+                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = proj},
                             new SqlParameter(){ParameterName = "@_tblStock", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = sto},
                             new SqlParameter(){ParameterName = "@_tblStockLocation", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = sloc},
                             new SqlParameter(){ParameterName = "@_tblCategory", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = scat},
@@ -182,7 +182,7 @@ namespace allano
                         DataTable cre = SplitToDataTable(creditor);
                         DataTable pur = SplitToDataTable(purchaser);
                         DataTable cb = SplitToDataTable(createdBy);
-                        DataTable uid = SplitToDataTable(project);
+                        DataTable proj = SplitToDataTable(project);
 
                         List<SqlParameter> spList = new List<SqlParameter>()
                         {
@@ -193,7 +193,7 @@ namespace allano
                             new SqlParameter(){ParameterName = "@_tblPurchaser", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = pur},
                             new SqlParameter(){ParameterName = "@_tblCreatedBy", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = cb},
                             new SqlParameter(){ParameterName = "@_allProject", SqlDbType = SqlDbType.Int, Value = allProject},
-                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = uid},
+                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = proj},
                             new SqlParameter(){ParameterName = "@_groupBy", SqlDbType = SqlDbType.Int, Value = groupBy},
                             new SqlParameter(){ParameterName = "@_orderBy", SqlDbType = SqlDbType.Int, Value = orderBy},
                             new SqlParameter(){ParameterName = "@_cancelled", SqlDbType = SqlDbType.Int, Value = cancelled},
@@ -252,7 +252,7 @@ namespace allano
                         DataTable cre = SplitToDataTable(creditor);
                         DataTable pur = SplitToDataTable(purchaser);
                         DataTable cb = SplitToDataTable(createdBy);
-                        DataTable uid = SplitToDataTable(project);
+                        DataTable proj = SplitToDataTable(project);
                         DataTable sloc = SplitToDataTable(stockLocation);
                         DataTable sto = SplitToDataTable(stock);
                         DataTable scat = SplitToDataTable(stockCategory);
@@ -268,7 +268,7 @@ namespace allano
                             new SqlParameter(){ParameterName = "@_tblPurchaser", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = pur},
                             new SqlParameter(){ParameterName = "@_tblCreatedBy", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = cb},
                             new SqlParameter(){ParameterName = "@_allProject", SqlDbType = SqlDbType.Int, Value = allProject},
-                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = uid},
+                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = proj},
                             new SqlParameter(){ParameterName = "@_tblStock", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = sto},
                             new SqlParameter(){ParameterName = "@_tblStockLocation", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = sloc},
                             new SqlParameter(){ParameterName = "@_tblCategory", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = scat},
@@ -330,22 +330,22 @@ namespace allano
                         mCommand.CommandText = "[dbo].[rpt19_s_cn_reg]";
                         mCommand.CommandType = CommandType.StoredProcedure;
 
-                        DataTable pr = SplitToDataTable(scn);
-                        DataTable cre = SplitToDataTable(debtor);
-                        DataTable pur = SplitToDataTable(salesPerson);
+                        DataTable doc = SplitToDataTable(scn);
+                        DataTable deb = SplitToDataTable(debtor);
+                        DataTable sp = SplitToDataTable(salesPerson);
                         DataTable cb = SplitToDataTable(createdBy);
-                        DataTable uid = SplitToDataTable(project);
+                        DataTable proj = SplitToDataTable(project);
 
                         List<SqlParameter> spList = new List<SqlParameter>()
                         {
                             new SqlParameter(){ParameterName = "@_dateFrom", SqlDbType = SqlDbType.Int, Value = dateFrom},
                             new SqlParameter(){ParameterName = "@_dateTo", SqlDbType = SqlDbType.Int, Value = dateTo},
-                            new SqlParameter(){ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = pr},
-                            new SqlParameter(){ParameterName = "@_tblDebtor", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = cre},
-                            new SqlParameter(){ParameterName = "@_tblSalesPerson", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = pur},
+                            new SqlParameter(){ParameterName = "@_tblDocument", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = doc},
+                            new SqlParameter(){ParameterName = "@_tblDebtor", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = deb},
+                            new SqlParameter(){ParameterName = "@_tblSalesPerson", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = sp},
                             new SqlParameter(){ParameterName = "@_tblCreatedBy", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = cb},
                             new SqlParameter(){ParameterName = "@_allProject", SqlDbType = SqlDbType.Int, Value = allProject},
-                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = uid},
+                            new SqlParameter(){ParameterName = "@_tblProject", SqlDbType = SqlDbType.Structured, TypeName = "tp_codehelper", Value = proj},
                             new SqlParameter(){ParameterName = "@_groupBy", SqlDbType = SqlDbType.Int, Value = groupBy},
                             new SqlParameter(){ParameterName = "@_orderBy", SqlDbType = SqlDbType.Int, Value = orderBy},
                             new SqlParameter(){ParameterName = "@_cancelled", SqlDbType = SqlDbType.Int, Value = cancelled},

@@ -166,7 +166,7 @@ namespace allano
 
                         if (response.Success && response.Result != null)
                         {
-                            var resulteScript = response.Result;
+                            var result = response.Result;
                         }
                     });
                 }
