@@ -4,11 +4,8 @@ using System.Data;
 using System.Data.SqlClient;
 using CefSharp;
 using CefSharp.WinForms;
-using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Bson;
 
 namespace allano {
     public partial class JsBindingObject

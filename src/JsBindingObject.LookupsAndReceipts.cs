@@ -366,7 +366,7 @@ namespace allano
 
                 File.WriteAllText(tempPath, rawHtml.ToString());
 
-                System.Diagnostics.Process.Start("chrome.exe", tempPath ?? "");
+                System.Diagnostics.Process.Start("chrome.exe", tempPath);
             }
             catch (SystemException ex)
             {

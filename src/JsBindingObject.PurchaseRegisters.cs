@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using CefSharp.WinForms;
 using CefSharp;
-using System.Security.Cryptography;
-using System.Diagnostics.Eventing.Reader;
 
 namespace allano
 {
